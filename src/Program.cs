@@ -1,0 +1,54 @@
+namespace SatinSyncStart
+{
+    class Program
+    {
+        static string _Path { get; set; }
+        static int _Process { get; set; }
+        static void Main(string[] args)
+        {
+            try
+            {
+                // Name match omits ".exe"; any running instance skips the launch.
+                if (System.Diagnostics.Process.GetProcessesByName("satin-sync").Length == 0)
+                {
+                    System.Collections.Generic.Dictionary<string, string> pamars = new System.Collections.Generic.Dictionary<string, string>();
+                    for (int i = 0; i < args.Length; i++)
+                    {
+                        // An argument without '=' throws, reported by the catch; a repeated key
+                        // keeps its last value.
+                        string[] sp = args[i].Split('=');
+                        pamars[sp[0]] = sp[1];
+                    }
+                    _Path = pamars.ContainsKey("path") ? pamars["path"] : "";
+                    // A non-numeric value throws FormatException.
+                    _Process = pamars.ContainsKey("process") ? int.Parse(pamars["process"]) : 0;
+
+                    string safePath = _Path ?? "";
+                    // The path goes into a cmd.exe command line, so characters cmd treats
+                    // specially are dropped.
+                    foreach (char c in "&|<>^\"%\r\n")
+                    {
+                        safePath = safePath.Replace(c.ToString(), "");
+                    }
+
+                    System.Diagnostics.Process process = new System.Diagnostics.Process();
+                    System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
+                    startInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+                    startInfo.FileName = "cmd.exe";
+                    // "start" lets cmd.exe exit without waiting for satin-sync.exe.
+                    startInfo.Arguments = $@"/C start satin-sync.exe path={safePath} process={_Process}";
+                    process.StartInfo = startInfo;
+                    process.Start();
+                }
+                else
+                {
+                    System.Console.WriteLine("Already running");
+                }
+            }
+            catch (System.Exception err)
+            {
+                System.Console.WriteLine(err.Message);
+            }
+        }
+    }
+}
