@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SatinSyncStart.Tests
 {
-    // Runs the built program as a user does, with the repo's stubs/ first on PATH.
+    // Runs the built program as a user does, with stubs/ first on PATH.
     public class ProgramTests
     {
         static string Run(string dir, params string[] args)
@@ -14,7 +14,7 @@ namespace SatinSyncStart.Tests
             ProcessStartInfo info = new ProcessStartInfo("dotnet") { WorkingDirectory = dir, RedirectStandardOutput = true };
             info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "SatinSyncStart.dll"));
             foreach (string arg in args) info.ArgumentList.Add(arg);
-            string stubs = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs"));
+            string stubs = Path.Combine(AppContext.BaseDirectory, "../../../../stubs");
             info.Environment["PATH"] = stubs + ":" + Environment.GetEnvironmentVariable("PATH");
             using Process process = Process.Start(info);
             string output = process.StandardOutput.ReadToEnd();
