@@ -16,7 +16,7 @@ namespace SatinSyncStart
                     {
                         // An argument without '=' throws, reported by the catch; a repeated key
                         // keeps its last value.
-                        string[] sp = args[i].Split('=');
+                        string[] sp = args[i].Split('=', 2);
                         pamars[sp[0]] = sp[1];
                     }
                     _Path = pamars.ContainsKey("path") ? pamars["path"] : "";
@@ -30,13 +30,15 @@ namespace SatinSyncStart
                     {
                         safePath = safePath.Replace(c.ToString(), "");
                     }
+                    // Doubled so the closing quote below stays a quote.
+                    safePath = System.Text.RegularExpressions.Regex.Replace(safePath, @"\\+$", "$0$0");
 
                     System.Diagnostics.Process process = new System.Diagnostics.Process();
                     System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
                     startInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
                     startInfo.FileName = "cmd.exe";
                     // "start" lets cmd.exe exit without waiting for satin-sync.exe.
-                    startInfo.Arguments = $@"/C start satin-sync.exe path={safePath} process={_Process}";
+                    startInfo.Arguments = $@"/C start satin-sync.exe path=""{safePath}"" process={_Process}";
                     process.StartInfo = startInfo;
                     process.Start();
                 }

@@ -34,9 +34,9 @@ namespace SatinSyncStart.Tests
             using Process owned = Process.Start("sleep", "60");
             try
             {
-                Assert.Equal("", Run(dir, "path=/a&b|c<d>e^f%g", $"process={owned.Id}"));
+                Assert.Equal("", Run(dir, "path=/a b&c|d<e>f^g%h\\", $"process={owned.Id}"));
                 WaitFor(() => File.Exists(log) && new FileInfo(log).Length > 0);
-                Assert.Equal($"path=/abcdefg process={owned.Id}\n", File.ReadAllText(log));
+                Assert.Equal($"'path=/a bcdefgh\\' 'process={owned.Id}'\n", File.ReadAllText(log));
                 Assert.Equal("Already running\n", Run(dir, "path=/b", $"process={owned.Id}"));
                 Assert.Single(File.ReadAllLines(log));
             }
