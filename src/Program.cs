@@ -11,17 +11,17 @@ namespace SatinSyncStart
                 // Name match omits ".exe"; any running instance skips the launch.
                 if (System.Diagnostics.Process.GetProcessesByName("satin-sync").Length == 0)
                 {
-                    System.Collections.Generic.Dictionary<string, string> pamars = new System.Collections.Generic.Dictionary<string, string>();
+                    System.Collections.Generic.Dictionary<string, string> parameters = new System.Collections.Generic.Dictionary<string, string>();
                     for (int i = 0; i < args.Length; i++)
                     {
                         // An argument without '=' throws, reported by the catch; a repeated key
                         // keeps its last value.
                         string[] sp = args[i].Split('=', 2);
-                        pamars[sp[0]] = sp[1];
+                        parameters[sp[0]] = sp[1];
                     }
-                    _Path = pamars.ContainsKey("path") ? pamars["path"] : "";
+                    _Path = parameters.ContainsKey("path") ? parameters["path"] : "";
                     // A non-numeric value throws FormatException.
-                    _Process = pamars.ContainsKey("process") ? int.Parse(pamars["process"]) : 0;
+                    _Process = parameters.ContainsKey("process") ? int.Parse(parameters["process"]) : 0;
 
                     string safePath = _Path ?? "";
                     // The path goes into a cmd.exe command line, so characters cmd treats
